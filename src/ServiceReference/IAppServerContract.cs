@@ -19,6 +19,7 @@ namespace AppServerClient.ServiceReference {
         object AS_DataRequest(string ProviderName, object[] Data);
         
         [System.ServiceModel.OperationContractAttribute(Action="http://valrevia/IKNmNosldWCF/AS_GetProviderNames", ReplyAction="http://valrevia/IKNmNosldWCF/AS_GetProviderNamesResponse")]
+        [System.ServiceModel.ServiceKnownTypeAttribute(typeof(object[]))]
         object AS_GetProviderNames();
         
         [System.ServiceModel.OperationContractAttribute(Action="http://valrevia/IKNmNosldWCF/AS_GetParams", ReplyAction="http://valrevia/IKNmNosldWCF/AS_GetParamsResponse")]
