@@ -4,7 +4,7 @@ using AppServerClient;
 // The calling program's part: dotnet run --project example -- HOST PORT USER [SQL]
 KNmNosld server = new KNmNosld();
 server.Set_Appserver(args[0], args[1]);
-int login = server.ProgramLogin(new object[] { args[2], "" }, out object loginOut, out string loginError);
+int login = server.ProgramLogin(new object[] { args[2], "" }, out _, out string loginError);
 Console.WriteLine("ProgramLogin: " + login + " " + loginError);
 if (login == 0)
 {
