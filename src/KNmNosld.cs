@@ -65,15 +65,16 @@ namespace AppServerClient
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // Replaces the channel reference without closing the previous one.
+            // Aborts the previous channel, ending its server session, before it is replaced.
+            if (com != null) { ((IClientChannel)com).Abort(); }
             com = new ServiceWrapper<ServiceReference.IAppServerContract>(valueA, valueB).Channel;
         }
 
         #region IAppServer members
 
         /// <summary>
-        /// Retries once after a communication failure or timeout, with a new channel and a fresh
-        /// login.
+        /// Retries once after a communication failure, with a new channel and a fresh login. A
+        /// timeout is reported with the inactivity text, as the server may have applied the delta.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -114,19 +115,9 @@ namespace AppServerClient
                     return lo_return;
                 }
             }
-            catch (TimeoutException)
+            catch (TimeoutException communicationError)
             {
-                InicializaServer();
-                lo_return = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-
-                if (lo_return == null)
-                {
-                    return DBNull.Value;
-                }
-                else
-                {
-                    return lo_return;
-                }
+                throw new COMException(communicationError.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -378,17 +369,17 @@ namespace AppServerClient
             }
             catch (CommunicationException comEx)
             {
-                // A communication failure or timeout does not throw. It returns 0 with the error
+                // A communication failure or timeout does not throw. It returns 1 with the error
                 // text, and p_data_out is set to the integer 0.
                 p_data_out = 0;
                 p_txtError = comEx.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException timeoutEx)
             {
                 p_data_out = 0;
                 p_txtError = timeoutEx.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {
@@ -616,9 +607,9 @@ namespace AppServerClient
         /// <returns>1 o 0</returns>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
-            // Unlike the other calls in this region, a communication failure or timeout here
-            // reconnects, logs in again and runs the statement a second time. The input array is
-            // re-cast before the retry.
+            // Unlike the other calls in this region, a communication failure here reconnects, logs
+            // in again and runs the statement a second time. The input array is re-cast before the
+            // retry. A timeout is not retried, as the statement may have run.
             try
             {
                 object[] pDataIN_Enum = (object[])pDataIN;
@@ -649,17 +640,9 @@ namespace AppServerClient
 
                 return res;
             }
-            catch (TimeoutException)
+            catch (TimeoutException timeoutEx)
             {
-                InicializaServer();
-                object[] pDataIN_Enum = (object[])pDataIN;
-                object[] pDataOUT_enum;
-
-                int res = com.EjecutarSQL(pDataIN_Enum, out pDataOUT_enum, out pStError);
-
-                pDataOUT = pDataOUT_enum;
-
-                return res;
+                throw new COMException(timeoutEx.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {
@@ -672,7 +655,8 @@ namespace AppServerClient
         #region IDisposable Members
         /// <summary>
         /// A faulted channel is aborted, because WCF's Close on a faulted channel throws. Any other
-        /// state is closed normally.
+        /// state is closed normally, and aborted when Close fails, as on a channel whose session was
+        /// lost.
         /// </summary>
         public void Dispose()
             {
@@ -680,7 +664,8 @@ namespace AppServerClient
                     if (((IClientChannel)com).State == CommunicationState.Faulted) {
                         ((IClientChannel)com).Abort();
                     } else {
-                        ((IClientChannel)com).Close();
+                        try { ((IClientChannel)com).Close(); }
+                        catch (CommunicationException) { ((IClientChannel)com).Abort(); }
                     }
                 }
             }

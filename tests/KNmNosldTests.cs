@@ -1,5 +1,8 @@
 using System;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
+using System.Threading;
 using Xunit;
 
 namespace AppServerClient.Tests
@@ -33,6 +36,28 @@ namespace AppServerClient.Tests
             return (object[])rows;
         }
 
+        /// <summary>
+        /// Makes each insert into table take about a second: a trigger counts a join of 400 rows
+        /// three ways.
+        /// </summary>
+        static void SlowInserts(KNmNosld server, string table)
+        {
+            Sql(server, "create table " + table + "_filas (x)");
+            Sql(server, "insert into " + table + "_filas with recursive c(x) as (select 1 union all select x + 1 from c limit 400) select x from c");
+            Sql(server, "create table " + table + " (id, nombre)");
+            Sql(server, "create trigger " + table + "_lento after insert on " + table + " begin select count(*) from " + table + "_filas a, " + table + "_filas b, " + table + "_filas c; end");
+        }
+
+        /// <summary>
+        /// Gives the client's current channel a timeout of 200 ms. The stub under Mono opens no new
+        /// session while it runs a call, so the test waits for the call to end before it goes on.
+        /// </summary>
+        static KNmNosld ShortTimeout(KNmNosld server)
+        {
+            ((IContextChannel)typeof(KNmNosld).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server)).OperationTimeout = TimeSpan.FromMilliseconds(200);
+            return server;
+        }
+
         [Fact]
         public void ConnectLoginAndGeneric()
         {
@@ -56,7 +81,7 @@ namespace AppServerClient.Tests
             Assert.Equal("This session has not logged in", fault.Message);
 
             using KNmNosld nobody = Connect("1", false);
-            Assert.Equal(0, nobody.ProgramLogin(new object[] { "ana", "" }, out object dataOut, out error));
+            Assert.Equal(1, nobody.ProgramLogin(new object[] { "ana", "" }, out object dataOut, out error));
             Assert.Equal(0, dataOut);
             Assert.NotEmpty(error);
         }
@@ -72,6 +97,11 @@ namespace AppServerClient.Tests
 
             Assert.Equal(1, server.EjecutarSQL(new object[] { "selec 1" }, out _, out string error));
             Assert.Contains("syntax error", error);
+
+            SlowInserts(server, "sql_lentas");
+            Assert.Throws<COMException>(() => ShortTimeout(server).EjecutarSQL(new object[] { "insert into sql_lentas values (1, 'Luis')" }, out _, out _));
+            Thread.Sleep(5000);
+            Assert.Equal(new object[] { "1" }, Sql(server, "select count(*) from sql_lentas"));
         }
 
         [Fact]
@@ -100,6 +130,11 @@ namespace AppServerClient.Tests
 
             Assert.Equal(new object[] { "x" }, server.AS_DataRequest("prov_clientes", new object[] { "x" }));
             Assert.Equal("fila", server.AS_RowRequest("prov_clientes", "fila", 0, ref owner));
+
+            SlowInserts(server, "prov_lentas");
+            Assert.Throws<COMException>(() => ShortTimeout(server).AS_ApplyUpdates("prov_lentas", new object[] { new object[] { 1, "Luis" } }, 0, out errors, ref owner));
+            Thread.Sleep(5000);
+            Assert.Equal(new object[] { "1" }, Sql(server, "select count(*) from prov_lentas"));
         }
 
         [Fact]
@@ -121,8 +156,7 @@ namespace AppServerClient.Tests
         public void ReconnectAfterLostSession()
         {
             using StubServer own = new StubServer();
-            // Not disposed: Close on the channel that lost its session throws.
-            KNmNosld server = Connect(own.Port);
+            using KNmNosld server = Connect(own.Port);
             own.Restart();
             Assert.Equal(new object[] { "1|x" }, Sql(server, "select 1, 'x'"));
 
