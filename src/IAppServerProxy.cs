@@ -12,7 +12,7 @@ namespace AppServerClient
     [Guid("5283CAB0-823F-4C3D-8AA7-C3B0354B56A4")]
     public interface IAppServerProxy
     {        
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);        
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();        

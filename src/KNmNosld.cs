@@ -33,8 +33,8 @@ namespace AppServerClient
         /// Connection values from the last Set_Appserver call, kept so a reconnect opens the
         /// channel with the same settings.
         /// </summary>
-        string g_valueA; 
-        string g_valueB;
+        string g_host; 
+        string g_port;
 
         /// <summary>
         /// Text reported to COM callers when a timeout or communication failure is not retried. It
@@ -53,7 +53,7 @@ namespace AppServerClient
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // ProgramLogin stores its input again here, so g_data_in keeps the same replayed
             // value.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1) {
@@ -61,13 +61,13 @@ namespace AppServerClient
             }
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
             // Aborts the previous channel, ending its server session, before it is replaced.
             if (com != null) { ((IClientChannel)com).Abort(); }
-            com = new ServiceWrapper<ServiceReference.IAppServerContract>(valueA, valueB).Channel;
+            com = new ServiceWrapper<ServiceReference.IAppServerContract>(host, port).Channel;
         }
 
         #region IAppServer members

@@ -3,8 +3,7 @@ using System.ServiceModel;
 namespace ValreviaDiscovery
 {
     /// <summary>
-    /// Opens a channel of contract T to the application server at net.tcp://valueA:valueB/KNmNosldWCF,
-    /// where valueA is the server's host and valueB its port.
+    /// Opens a channel of contract T to the application server at net.tcp://host:port/KNmNosldWCF.
     /// </summary>
     public class ServiceWrapper<T>
     {
@@ -14,10 +13,10 @@ namespace ValreviaDiscovery
         /// </summary>
         public T Channel { get; }
 
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string host, string port)
         {
             ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
-                new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/KNmNosldWCF"));
+                new EndpointAddress("net.tcp://" + host + ":" + port + "/KNmNosldWCF"));
             Channel = factory.CreateChannel();
         }
     }
