@@ -115,9 +115,9 @@ namespace AppServerClient
                     return lo_return;
                 }
             }
-            catch (TimeoutException communicationError)
+            catch (TimeoutException timeoutEx)
             {
-                throw new COMException(communicationError.GetType().FullName + Message);
+                throw new COMException(timeoutEx.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -136,21 +136,21 @@ namespace AppServerClient
             // DBNull Params becomes an empty string, which the next step wraps as [""].
             if (Params is DBNull) { Params = ""; }
 
-            object[] Params_int;
+            object[] Params_arr;
             // The contract takes object[]. A lone value is wrapped, so "abc" becomes ["abc"],
             // while an array passes through unchanged.
             if (Params is object[] && Params is DBNull == false)
-                Params_int = (object[])Params;
+                Params_arr = (object[])Params;
             else {
-                Params_int = new object[1];
-                Params_int[0] = Params;
+                Params_arr = new object[1];
+                Params_arr[0] = Params;
             }               
 
             try
             {
-                object lo_return = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Params_int, ref OwnerData);
+                object lo_return = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Params_arr, ref OwnerData);
                 // Params is always returned to the caller as an empty string, whatever the server
-                // sent back through Params_int.
+                // sent back through Params_arr.
                 Params = "";
                 return lo_return;
             }
@@ -161,14 +161,14 @@ namespace AppServerClient
             catch (CommunicationException)
             {
                 InicializaServer();
-                object lo_return = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Params_int, ref OwnerData);
+                object lo_return = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Params_arr, ref OwnerData);
                 Params = "";
                 return lo_return;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                object lo_return = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Params_int, ref OwnerData);
+                object lo_return = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Params_arr, ref OwnerData);
                 Params = "";
                 return lo_return;
             }
@@ -184,19 +184,19 @@ namespace AppServerClient
         /// </summary>
         public object AS_DataRequest(string ProviderName, object Data)
         {
-            object[] Data_string;
+            object[] Data_arr;
 
             if (Data is DBNull == false)
-                Data_string = (object[])Data;
+                Data_arr = (object[])Data;
             else {
                 // DBNull is sent as a one-element array holding an empty string.
-                Data_string = new object[1];
-                Data_string[0] = "";
+                Data_arr = new object[1];
+                Data_arr[0] = "";
             }
 
             try
             {
-                return com.AS_DataRequest(ProviderName, Data_string);
+                return com.AS_DataRequest(ProviderName, Data_arr);
             }
             catch (FaultException ex)
             {
@@ -207,11 +207,11 @@ namespace AppServerClient
                 // Only communication failures are retried here. A timeout is reported with the
                 // inactivity text instead.
                 InicializaServer();
-                return com.AS_DataRequest(ProviderName, Data_string);
+                return com.AS_DataRequest(ProviderName, Data_arr);
             }
-            catch (TimeoutException communicationError)
+            catch (TimeoutException timeoutEx)
             {
-                throw new COMException(communicationError.GetType().FullName + Message);
+                throw new COMException(timeoutEx.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -238,9 +238,9 @@ namespace AppServerClient
                 InicializaServer();
                 return com.AS_GetProviderNames();
             }
-            catch (TimeoutException communicationError)
+            catch (TimeoutException timeoutEx)
             {
-                throw new COMException(communicationError.GetType().FullName + Message);
+                throw new COMException(timeoutEx.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -267,9 +267,9 @@ namespace AppServerClient
                 InicializaServer();
                 return (com.AS_GetParams(ProviderName, ref OwnerData));
             }
-            catch (TimeoutException communicationError)
+            catch (TimeoutException timeoutEx)
             {
-                throw new COMException(communicationError.GetType().FullName + Message);
+                throw new COMException(timeoutEx.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -296,9 +296,9 @@ namespace AppServerClient
                 InicializaServer();
                 return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
-            catch (TimeoutException communicationError)
+            catch (TimeoutException timeoutEx)
             {
-                throw new COMException(communicationError.GetType().FullName + Message);
+                throw new COMException(timeoutEx.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -323,9 +323,9 @@ namespace AppServerClient
             {
                 throw new COMException(communicationEx.Message);
             }
-            catch (TimeoutException communicationError)
+            catch (TimeoutException timeoutEx)
             {
-                throw new COMException(communicationError.GetType().FullName + Message);
+                throw new COMException(timeoutEx.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
