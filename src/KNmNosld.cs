@@ -16,7 +16,7 @@ namespace AppServerClient
     [ClassInterface(ClassInterfaceType.AutoDual)]
     [Guid("A5FDD9F2-0A93-4436-979C-B557CC139CDC")]
     [ProgId("KNmNosldBD.KNmNosld")]
-    public class KNmNosld : Midas.IAppServer, IDisposable,IAppServerProxy
+    public class KNmNosld : IAppServer, IDisposable,IAppServerProxy
      {
         /// <summary>
         /// The contract requires a session, so each new channel starts a fresh server session. That
@@ -67,7 +67,7 @@ namespace AppServerClient
             g_port = port;
             // Aborts the previous channel, ending its server session, before it is replaced.
             if (com != null) { ((IClientChannel)com).Abort(); }
-            com = new ServiceWrapper<ServiceReference.IAppServerContract>(host, port).Channel;
+            com = new ServiceWrapper<IAppServerContract>(host, port).Channel;
         }
 
         #region IAppServer members
@@ -139,7 +139,7 @@ namespace AppServerClient
             object[] Params_arr;
             // The contract takes object[]. A lone value is wrapped, so "abc" becomes ["abc"],
             // while an array passes through unchanged.
-            if (Params is object[] && Params is DBNull == false)
+            if (Params is object[])
                 Params_arr = (object[])Params;
             else {
                 Params_arr = new object[1];
@@ -256,7 +256,7 @@ namespace AppServerClient
         {
             try
             {
-                return (com.AS_GetParams(ProviderName, ref OwnerData));
+                return com.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (FaultException ex)
             {
@@ -265,7 +265,7 @@ namespace AppServerClient
             catch (CommunicationException)
             {
                 InicializaServer();
-                return (com.AS_GetParams(ProviderName, ref OwnerData));
+                return com.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (TimeoutException timeoutEx)
             {
@@ -546,8 +546,7 @@ namespace AppServerClient
             {
                 // pDataIN must be an object[]. A wrong type surfaces through the generic catch.
                 object[] pDataIN_Enum = (object[])pDataIN;
-                int res = com.GenerarRMT(pDataIN_Enum);
-                return res;
+                return com.GenerarRMT(pDataIN_Enum);
             }
             catch (FaultException ex)
             {
